@@ -96,10 +96,9 @@ namespace RstMailService.Report
                 controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_Type), GetControllerType(controller.ControllerType)));
                 controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_TotalDisksSupported), controller.TotalDisksSupported));
                 controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_TotalVolumesSupported), controller.TotalVolumesSupported));
-                // Both disk counts use the whole disk list, not only this controller's disks, so
-                // every controller shows the same totals.
-                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_NonSsdDisksManaged), GetNumberOfDisksByUsage(_rstData.DiskList, DiskUsageEnum.Usage_Volume)));
-                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_SsdDisksRecognized), GetNumberOfDisksByUsage(_rstData.DiskList, DiskUsageEnum.Usage_Cache)));
+                // Both disk counts use only this controller's disks.
+                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_NonSsdDisksManaged), GetNumberOfDisksByUsage(GetDisksByControllerId((uint)controller.Id), DiskUsageEnum.Usage_Volume)));
+                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_SsdDisksRecognized), GetNumberOfDisksByUsage(GetDisksByControllerId((uint)controller.Id), DiskUsageEnum.Usage_Cache)));
                 // Comparing with true maps a null RohiEnabled to false.
                 controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_RohiEnabled), controller.RohiEnabled == true));
                 if (controller.VendorId != null)
@@ -403,15 +402,14 @@ namespace RstMailService.Report
         {
             await FillDataAsync();
 
-            var htmlResourceName = "RstMailServiceUtils.Assets.SystemReportTemplate.html";
+            var htmlResourceName = "RstMailService.Assets.SystemReportTemplate.html";
 
             XElement document = new XElement("div");
 
-            // Group titles always come from Fetch, so they are localized even when localized is
-            // false.
-            var systemInformationDiv = CreateReportGroupDiv(_resourceFetcher.Fetch(ResourceKeys.Report_SystemInformation), _systemInformation, localized);
-            var rstInformationDiv = CreateReportGroupDiv(_resourceFetcher.Fetch(ResourceKeys.Report_RstInformation), _rstInformation, localized);
-            var hardwareInformationDiv = CreateReportGroupDiv(_resourceFetcher.Fetch(ResourceKeys.Report_HardwareInformation), _hardwareInformation, localized);
+            // Group titles follow the localized flag, like the entries below them.
+            var systemInformationDiv = CreateReportGroupDiv(localized ? _resourceFetcher.Fetch(ResourceKeys.Report_SystemInformation) : _resourceFetcher.FetchEnglish(ResourceKeys.Report_SystemInformation), _systemInformation, localized);
+            var rstInformationDiv = CreateReportGroupDiv(localized ? _resourceFetcher.Fetch(ResourceKeys.Report_RstInformation) : _resourceFetcher.FetchEnglish(ResourceKeys.Report_RstInformation), _rstInformation, localized);
+            var hardwareInformationDiv = CreateReportGroupDiv(localized ? _resourceFetcher.Fetch(ResourceKeys.Report_HardwareInformation) : _resourceFetcher.FetchEnglish(ResourceKeys.Report_HardwareInformation), _hardwareInformation, localized);
 
             document.Add(systemInformationDiv);
             document.Add(rstInformationDiv);

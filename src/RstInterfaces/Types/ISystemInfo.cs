@@ -1,0 +1,7 @@
+namespace RST.Types
+{
+    public interface ISystemInfo
+    {
+        bool LPMStatus { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace RstInterfaces.Utils
+{
+    public interface IJsonConverterWrapper
+    {
+        T Deserialize<T>(string json);
+
+        string Serialize(object value);
+    }
+}
