@@ -1,4 +1,5 @@
 using NLog;
+using RstMailServiceUtils;
 using RstMailServiceUtils.Cim;
 using System;
 using System.IO;
@@ -40,6 +41,31 @@ namespace RstMailService.Tests
 
             File.WriteAllText(_repository, "not json");
             Assert.Empty(await _cimHelper.EnumerateOsInstancesAsync());
+        }
+
+        [Fact]
+        public async Task EnumerateUserAccountsAsync_ListsTheAccounts()
+        {
+            File.WriteAllText(_repository, "{ \"Win32_UserAccount\": [ { \"Name\": \"Administrator\" }, { \"Name\": \"alice\" } ] }");
+
+            var accounts = await _cimHelper.EnumerateUserAccountsAsync();
+
+            Assert.Equal(new[] { "Administrator", "alice" }, accounts.Select(i => i.CimInstanceProperties.GetPropertyValueAs<string>("Name")));
+        }
+
+        [Fact]
+        public async Task ServicePath_IsReadChanged_AndEmptyOnceTheServiceIsRemoved()
+        {
+            File.WriteAllText(_repository, "{ \"Win32_Service\": [ { \"Name\": \"Spooler\", \"PathName\": \"spoolsv.exe\" }, { \"Name\": \"RstMailService\", \"PathName\": \"old.exe\" } ] }");
+
+            Assert.Equal("old.exe", await _cimHelper.GetServicePathAsync(MailServiceConsts.SERVICE_NAME));
+
+            await _cimHelper.ChangeServicePathAsync(MailServiceConsts.SERVICE_NAME, "new.exe");
+            Assert.Equal("new.exe", await _cimHelper.GetServicePathAsync(MailServiceConsts.SERVICE_NAME));
+
+            await _cimHelper.RemoveServiceAsync(MailServiceConsts.SERVICE_NAME);
+            Assert.Equal(string.Empty, await _cimHelper.GetServicePathAsync(MailServiceConsts.SERVICE_NAME));
+            Assert.Equal("spoolsv.exe", await _cimHelper.GetServicePathAsync("Spooler"));
         }
     }
 }
