@@ -7,12 +7,12 @@ namespace RstInterfaces.Settings
     /// </summary>
     public interface IMailNotificationConfig
     {
-        string SmtpServer { get; set; }
+        string SmtpServer { get; }
 
-        int SmtpPort { get; set; }
+        int SmtpPort { get; }
 
-        string Sender { get; set; }
+        string Sender { get; }
 
-        List<string> Recipients { get; set; }
+        List<string> Recipients { get; }
     }
 }
