@@ -37,7 +37,8 @@ namespace Microsoft.Management.Infrastructure
                 return Enumerable.Empty<CimInstance>();
             }
 
-            return instances.Cast<JObject>().Select(i => new CimInstance(className, i.Properties().Select(ToCimProperty))).ToList();
+            return instances.Select(i => i as JObject ?? throw new CimException($"An instance of {className} is not an object"))
+                .Select(i => new CimInstance(className, i.Properties().Select(ToCimProperty))).ToList();
         }
 
         /// <summary>
