@@ -130,9 +130,9 @@ namespace RstMailService.Tests
             var fake = HeadingBlock(report, "Controller: Fake");
             var sata = HeadingBlock(report, "Controller: SATA");
             var mixed = HeadingBlock(report, "Controller: Mixed");
-            Assert.Contains("Type: RAID, non-RAID or IRRT disks", fake);
-            Assert.Contains("Type: SATA/PCIe RAID controller", sata);
-            Assert.Contains("Type: None", mixed);
+            Assert.Contains("Controller type: RAID, non-RAID or IRRT disks", fake);
+            Assert.Contains("Controller type: SATA/PCIe RAID controller", sata);
+            Assert.Contains("Controller type: None", mixed);
             Assert.Contains("Vendor ID: 0x8086" + Environment.NewLine + "Device ID: 0x2882", sata);
             Assert.DoesNotContain("Vendor ID", fake);
             Assert.DoesNotContain("Device ID", fake);

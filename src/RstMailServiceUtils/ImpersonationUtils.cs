@@ -83,8 +83,8 @@ namespace RstMailServiceUtils
             }
             finally
             {
-                // The process token is closed in every path; the duplicate is returned and stays
-                // open.
+                // The process token is closed in every path; the duplicate is returned, and
+                // Impersonate closes it.
                 if (processHandle != IntPtr.Zero)
                 {
                     CloseHandle(processHandle);
@@ -96,7 +96,8 @@ namespace RstMailServiceUtils
 
         /// <summary>
         /// The identity may be disposed once Impersonate has returned, because the returned context
-        /// keeps its own handle. Returns null if impersonation throws.
+        /// keeps its own handle; the identity copies the token, so the token is closed here.
+        /// Returns null if impersonation throws.
         /// </summary>
         private IDisposable Impersonate(IntPtr token)
         {
@@ -110,6 +111,10 @@ namespace RstMailServiceUtils
             catch (Exception ex)
             {
                 _logger.Error(ex);
+            }
+            finally
+            {
+                CloseHandle(token);
             }
 
             return null;

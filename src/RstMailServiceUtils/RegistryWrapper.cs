@@ -70,9 +70,10 @@ namespace RstMailServiceUtils
         {
             try
             {
-                // The key opened for reading is never closed here.
-                RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(RelativeRstRegKeyPath);
-                return GetValue(registryKey, MailServiceEnabledRegistryValueName);
+                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(RelativeRstRegKeyPath))
+                {
+                    return GetValue(registryKey, MailServiceEnabledRegistryValueName);
+                }
             }
             catch (Exception ex)
             {

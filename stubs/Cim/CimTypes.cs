@@ -9,7 +9,7 @@ using Microsoft.Management.Infrastructure.Generic;
 
 namespace Microsoft.Management.Infrastructure
 {
-    public class CimInstance
+    public class CimInstance : IDisposable
     {
         internal CimInstance(string className, IEnumerable<CimProperty> properties)
         {
@@ -20,6 +20,14 @@ namespace Microsoft.Management.Infrastructure
         internal string ClassName { get; }
 
         public CimKeyedCollection<CimProperty> CimInstanceProperties { get; }
+
+        /// <summary>
+        /// An instance read from the repository file holds no native handle, so there is nothing
+        /// to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class CimProperty

@@ -8,6 +8,7 @@ namespace RstInterfaces.Utils
         None,
         Report_Controller,
         Report_Controller_ControllerFlag,
+        Report_Controller_ControllerType,
         Report_Controller_ControllerType_RaidNonRaidOrIrrtDisks,
         Report_Controller_ControllerType_RstSataPcieRaid,
         Report_Controller_ControllerType_RstVirtual,

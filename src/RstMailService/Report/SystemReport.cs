@@ -93,7 +93,7 @@ namespace RstMailService.Report
             {
                 var controllerElement = CreateReportElement((ResourceKeys.Report_Controller), controller.Name);
                 controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_ControllerFlag), GetControllerFromHashSet(controller.ControllerFlags)));
-                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_Type), GetControllerType(controller.ControllerType)));
+                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_ControllerType), GetControllerType(controller.ControllerType)));
                 controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_TotalDisksSupported), controller.TotalDisksSupported));
                 controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_TotalVolumesSupported), controller.TotalVolumesSupported));
                 // Both disk counts use only this controller's disks.

@@ -116,14 +116,19 @@ namespace RstMailServiceUtils.Cim
 
         /// <summary>
         /// Enumerates every service and matches the Name exactly, case-sensitive; returns null when
-        /// no service matches.
+        /// no service matches. The other instances are disposed here.
         /// </summary>
         private async Task<CimInstance> GetServiceInstanceAsync(string serviceName)
         {
             var serviceInstances = await EnumerateCimInstancesAsync(ServiceClass);
-            return serviceInstances
+            var serviceInstance = serviceInstances
                 .Where(i => i.CimInstanceProperties?["Name"]?.Value?.ToString() == serviceName)
                 .FirstOrDefault();
+            foreach (var instance in serviceInstances.Where(i => i != serviceInstance))
+            {
+                instance.Dispose();
+            }
+            return serviceInstance;
         }
 
         private CimSession CreateLocalSession()
