@@ -40,9 +40,9 @@ namespace RstMailService.Report
             _resourceFetcher = resourceFetcher;
             _cimHelper = cimHelper;
 
-            _hardwareInformation = CreateReportElement((ResourceKeys.Report_HardwareInformation), string.Empty);
-            _systemInformation = CreateReportElement((ResourceKeys.Report_SystemInformation), string.Empty);
-            _rstInformation = CreateReportElement((ResourceKeys.Report_RstInformation), string.Empty);
+            _hardwareInformation = CreateReportElement(ResourceKeys.Report_HardwareInformation, string.Empty);
+            _systemInformation = CreateReportElement(ResourceKeys.Report_SystemInformation, string.Empty);
+            _rstInformation = CreateReportElement(ResourceKeys.Report_RstInformation, string.Empty);
         }
 
         #endregion Constructors
@@ -80,7 +80,7 @@ namespace RstMailService.Report
             return biosInfo;
         }
 
-        private ControllerFlagsEnum GetControllerFromHashSet(HashSet<ControllerFlagsEnum> controllerFlags)
+        private ControllerFlagsEnum GetControllerFlag(HashSet<ControllerFlagsEnum> controllerFlags)
         {
             // Falls back to Ctl_Match_None unless exactly one flag is set, so an empty set and a
             // set of several flags look the same in the report.
@@ -91,25 +91,25 @@ namespace RstMailService.Report
         {
             foreach (var controller in controllerList)
             {
-                var controllerElement = CreateReportElement((ResourceKeys.Report_Controller), controller.Name);
-                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_ControllerFlag), GetControllerFromHashSet(controller.ControllerFlags)));
-                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_ControllerType), GetControllerType(controller.ControllerType)));
-                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_TotalDisksSupported), controller.TotalDisksSupported));
-                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_TotalVolumesSupported), controller.TotalVolumesSupported));
+                var controllerElement = CreateReportElement(ResourceKeys.Report_Controller, controller.Name);
+                controllerElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Controller_ControllerFlag, GetControllerFlag(controller.ControllerFlags)));
+                controllerElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Controller_ControllerType, GetControllerType(controller.ControllerType)));
+                controllerElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Controller_TotalDisksSupported, controller.TotalDisksSupported));
+                controllerElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Controller_TotalVolumesSupported, controller.TotalVolumesSupported));
                 // Both disk counts use only this controller's disks.
-                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_NonSsdDisksManaged), GetNumberOfDisksByUsage(GetDisksByControllerId((uint)controller.Id), DiskUsageEnum.Usage_Volume)));
-                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_SsdDisksRecognized), GetNumberOfDisksByUsage(GetDisksByControllerId((uint)controller.Id), DiskUsageEnum.Usage_Cache)));
+                controllerElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Controller_NonSsdDisksManaged, GetNumberOfDisksByUsage(GetDisksByControllerId((uint)controller.Id), DiskUsageEnum.Usage_Volume)));
+                controllerElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Controller_SsdDisksRecognized, GetNumberOfDisksByUsage(GetDisksByControllerId((uint)controller.Id), DiskUsageEnum.Usage_Cache)));
                 // Comparing with true maps a null RohiEnabled to false.
-                controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_RohiEnabled), controller.RohiEnabled == true));
+                controllerElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Controller_RohiEnabled, controller.RohiEnabled == true));
                 if (controller.VendorId != null)
                 {
                     // Formats as hex with a 0x prefix, e.g. 32902 becomes "0x8086"; the entry is
                     // left out entirely when the ID is null.
-                    controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_VendorId), string.Format("0x{0:X}", controller.VendorId)));
+                    controllerElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Controller_VendorId, string.Format("0x{0:X}", controller.VendorId)));
                 }
                 if (controller.DeviceId != null)
                 {
-                    controllerElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Controller_DeviceId), string.Format("0x{0:X}", controller.DeviceId)));
+                    controllerElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Controller_DeviceId, string.Format("0x{0:X}", controller.DeviceId)));
                 }
 
                 // The cast to uint has to match the type of IDisk.ControllerId used in the filter.
@@ -118,20 +118,20 @@ namespace RstMailService.Report
                 {
                     // A disk's group title is its address, for example "Controller 0, Port 2", in
                     // both languages.
-                    var diskElement = CreateReportElement((ResourceKeys.Report_Disk), GetDiskAddress(disk));
+                    var diskElement = CreateReportElement(ResourceKeys.Report_Disk, GetDiskAddress(disk));
 
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_Model), disk.Model));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_State), disk.State));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_Type), disk.Type));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_TotalSize), disk.TotalSize));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_LogicalSectorSize), disk.LogicalSectorSize));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_PhysicalSectorSize), disk.PhysicalSectorSize));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_IsSystemDisk), disk.IsSystemDisk));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_Usage), disk.Usage));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_SerialNumber), disk.SerialNumber));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_ControllerSerialNumber), disk.ControllerSerialNumber));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_FirmwareVersion), disk.FirmwareVersion));
-                    diskElement.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_Disk_IsHmbSupported), disk.IsHmbSupported == true));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_Model, disk.Model));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_State, disk.State));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_Type, disk.Type));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_TotalSize, disk.TotalSize));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_LogicalSectorSize, disk.LogicalSectorSize));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_PhysicalSectorSize, disk.PhysicalSectorSize));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_IsSystemDisk, disk.IsSystemDisk));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_Usage, disk.Usage));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_SerialNumber, disk.SerialNumber));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_ControllerSerialNumber, disk.ControllerSerialNumber));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_FirmwareVersion, disk.FirmwareVersion));
+                    diskElement.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_Disk_IsHmbSupported, disk.IsHmbSupported == true));
 
                     controllerElement.Children.Add(diskElement);
                 }
@@ -215,39 +215,39 @@ namespace RstMailService.Report
             var osInstances = await GetOsInfoAsync();
             foreach (var os in osInstances)
             {
-                _systemInformation.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_SystemInformation_OperatingSystem), os.Name));
-                _systemInformation.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_SystemInformation_OperatingSystemVersion), os.Version));
-                _systemInformation.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_SystemInformation_OperatingSystemLanguage), os.Language));
+                _systemInformation.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_SystemInformation_OperatingSystem, os.Name));
+                _systemInformation.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_SystemInformation_OperatingSystemVersion, os.Version));
+                _systemInformation.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_SystemInformation_OperatingSystemLanguage, os.Language));
             }
 
             var systemInstances = await GetSystemInfoAsync();
             foreach (var system in systemInstances)
             {
-                _systemInformation.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_SystemInformation_SystemName), system.Name));
-                _systemInformation.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_SystemInformation_SystemManufacturer), system.Manufacturer));
-                _systemInformation.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_SystemInformation_SystemModel), system.Model));
+                _systemInformation.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_SystemInformation_SystemName, system.Name));
+                _systemInformation.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_SystemInformation_SystemManufacturer, system.Manufacturer));
+                _systemInformation.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_SystemInformation_SystemModel, system.Model));
             }
 
             var cpuInstances = await GetCpuInfoAsync();
             foreach (var cpu in cpuInstances)
             {
-                _systemInformation.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_SystemInformation_CPU), cpu));
+                _systemInformation.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_SystemInformation_CPU, cpu));
             }
 
             var biosInstances = await GetBiosInfoAsync();
             foreach (var bios in biosInstances)
             {
-                _systemInformation.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_SystemInformation_BIOS), bios));
+                _systemInformation.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_SystemInformation_BIOS, bios));
             }
 
             // Each system info entry adds one LPM status line to the hardware group, so several
             // entries give several lines.
             foreach (var system in systemList)
             {
-                _hardwareInformation.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_LpmStatus), system.LPMStatus));
+                _hardwareInformation.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_LpmStatus, system.LPMStatus));
             }
 
-            _rstInformation.MoreInfo.Add(CreateReportElement((ResourceKeys.Report_RstInformation_RstDriverVersion), GetDriverVersion(_rstData.ControllerList)));
+            _rstInformation.MoreInfo.Add(CreateReportElement(ResourceKeys.Report_RstInformation_RstDriverVersion, GetDriverVersion(_rstData.ControllerList)));
         }
 
         #endregion Methods
@@ -293,7 +293,7 @@ namespace RstMailService.Report
         {
             // The empty arrow div and the title come before the data div; the HTML template's
             // styling relies on this class structure and order.
-            XElement div = (new XElement("div",
+            return new XElement("div",
                 new XAttribute("class", "report-group"),
                     new XElement("div",
                         new XAttribute("class", "arrow"),
@@ -301,8 +301,7 @@ namespace RstMailService.Report
                     new XElement("div",
                         new XAttribute("class", "report-group-title"),
                          title),
-                    CreateReportGroupDataDiv(systemReportElement, localized)));
-            return div;
+                    CreateReportGroupDataDiv(systemReportElement, localized));
         }
 
         private static XElement CreateReportGroupDataDiv(ISystemReportElement systemReportElement, bool localized)
@@ -320,9 +319,9 @@ namespace RstMailService.Report
             if (systemReportElement.MoreInfo.Any())
             {
                 XElement ul = new XElement("ul");
-                foreach (var properyInfoEntity in systemReportElement.MoreInfo)
+                foreach (var info in systemReportElement.MoreInfo)
                 {
-                    ul.Add(CreateLiElement(properyInfoEntity, localized));
+                    ul.Add(CreateLiElement(info, localized));
                 }
                 div.Add(ul);
             }
