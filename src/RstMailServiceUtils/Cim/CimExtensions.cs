@@ -31,8 +31,7 @@ namespace RstMailServiceUtils.Cim
                 return defaultValue;
             }
 
-            var result = (T)property;
-            return result;
+            return (T)property;
         }
     }
 }
