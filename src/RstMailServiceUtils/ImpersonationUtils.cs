@@ -1,4 +1,3 @@
-using RstMailServiceUtils.Cim;
 using NLog;
 using System;
 using System.Diagnostics;
@@ -59,19 +58,19 @@ namespace RstMailServiceUtils
         /// </summary>
         private IntPtr GetImpersonationToken(Process process)
         {
-            IntPtr processHandle = IntPtr.Zero;
+            IntPtr processTokenHandle = IntPtr.Zero;
             IntPtr tokenHandle = IntPtr.Zero;
 
             try
             {
-                if (OpenProcessToken(process.Handle, TokenDuplicate, ref processHandle))
+                if (OpenProcessToken(process.Handle, TokenDuplicate, ref processTokenHandle))
                 {
                     SECURITY_ATTRIBUTES sa = new SECURITY_ATTRIBUTES();
                     sa.nLength = Marshal.SizeOf(sa);
 
                     // DuplicateTokenEx is needed because a primary process token cannot be used to
                     // impersonate directly.
-                    if (!DuplicateTokenEx(processHandle, MaximumAllowed, ref sa, SecurityImpersonation, TokenImpersonation, ref tokenHandle))
+                    if (!DuplicateTokenEx(processTokenHandle, MaximumAllowed, ref sa, SecurityImpersonation, TokenImpersonation, ref tokenHandle))
                     {
                         _logger.Error("DuplicateTokenEx failed 0x{0:X}", Marshal.GetLastWin32Error());
                     }
@@ -85,9 +84,9 @@ namespace RstMailServiceUtils
             {
                 // The process token is closed in every path; the duplicate is returned, and
                 // Impersonate closes it.
-                if (processHandle != IntPtr.Zero)
+                if (processTokenHandle != IntPtr.Zero)
                 {
-                    CloseHandle(processHandle);
+                    CloseHandle(processTokenHandle);
                 }
             }
 
