@@ -13,15 +13,15 @@ namespace RstMailServiceUtils
         {
             // The catalog is opened inside the current-user impersonation because
             // OpenForCurrentUser is bound to the user the calling thread runs as.
-            ImpersonationUtils iu = new ImpersonationUtils(logger);
-            using (iu.ImpersonateCurrentUser())
+            ImpersonationUtils impersonationUtils = new ImpersonationUtils(logger);
+            using (impersonationUtils.ImpersonateCurrentUser())
             {
                 _catalog = PackageCatalog.OpenForCurrentUser();
                 // Handlers are attached while still impersonating; the catalog stays in the field
                 // so the subscriptions live as long as this object.
-                _catalog.PackageUninstalling += Pc_PackageUninstalling;
-                _catalog.PackageUpdating += Pc_PackageUpdating;
-                _catalog.PackageInstalling += Pc_PackageInstalling;
+                _catalog.PackageUninstalling += Catalog_PackageUninstalling;
+                _catalog.PackageUpdating += Catalog_PackageUpdating;
+                _catalog.PackageInstalling += Catalog_PackageInstalling;
             }
         }
 
@@ -31,7 +31,7 @@ namespace RstMailServiceUtils
 
         public event EventHandler HsaUpdating;
 
-        private void Pc_PackageInstalling(PackageCatalog sender, PackageInstallingEventArgs args)
+        private void Catalog_PackageInstalling(PackageCatalog sender, PackageInstallingEventArgs args)
         {
             // Only packages whose family name equals the constant raise HsaInstalling;
             // null-conditional access treats missing data as no match.
@@ -41,7 +41,7 @@ namespace RstMailServiceUtils
             }
         }
 
-        private void Pc_PackageUninstalling(PackageCatalog sender, PackageUninstallingEventArgs args)
+        private void Catalog_PackageUninstalling(PackageCatalog sender, PackageUninstallingEventArgs args)
         {
             if (args?.Package?.Id?.FamilyName == HsaPackageFamilyName)
             {
@@ -49,7 +49,7 @@ namespace RstMailServiceUtils
             }
         }
 
-        private void Pc_PackageUpdating(PackageCatalog sender, PackageUpdatingEventArgs args)
+        private void Catalog_PackageUpdating(PackageCatalog sender, PackageUpdatingEventArgs args)
         {
             // For updates the family name is taken from the target package.
             if (args?.TargetPackage?.Id?.FamilyName == HsaPackageFamilyName)
