@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
@@ -64,9 +65,9 @@ namespace RstMailServiceUtils
         /// Container and object inherit flags pass full control down to the files and subfolders
         /// created later.
         /// </summary>
-        private System.Collections.Generic.IEnumerable<FileSystemAccessRule> CreateAdminAccessRulesForDirectory()
+        private IEnumerable<FileSystemAccessRule> CreateAdminAccessRulesForDirectory()
         {
-            var accessRules = new System.Collections.Generic.List<FileSystemAccessRule>();
+            var accessRules = new List<FileSystemAccessRule>();
             foreach (var sidType in SidTypes)
             {
                 var sid = new SecurityIdentifier(sidType, null);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
@@ -57,9 +58,9 @@ namespace RstMailServiceUtils
         /// <summary>
         /// Files take no inheritance flags, unlike the directory rules.
         /// </summary>
-        private System.Collections.Generic.IEnumerable<FileSystemAccessRule> CreateAdminAccessRulesForFile()
+        private IEnumerable<FileSystemAccessRule> CreateAdminAccessRulesForFile()
         {
-            var accessRules = new System.Collections.Generic.List<FileSystemAccessRule>();
+            var accessRules = new List<FileSystemAccessRule>();
             foreach (var sidType in SidTypes)
             {
                 var sid = new SecurityIdentifier(sidType, null);
