@@ -184,11 +184,11 @@ namespace RstMailService.Report
             return (_resourceFetcher.FetchEnglish(label), _resourceFetcher.Fetch(label));
         }
 
-        private uint GetNumberOfDisksByUsage(IEnumerable<IDisk> diskList, DiskUsageEnum diskUsageEnums)
+        private uint GetNumberOfDisksByUsage(IEnumerable<IDisk> diskList, DiskUsageEnum diskUsage)
         {
             // Usage is treated as bit flags, so a disk counts when it has any of the requested
             // bits.
-            var filtered = diskList.Where(x => (x.Usage & diskUsageEnums) != 0);
+            var filtered = diskList.Where(x => (x.Usage & diskUsage) != 0);
             return (uint)filtered.Count();
         }
 
